@@ -1,5 +1,4 @@
 using BepInEx;
-using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using QualaRen.Equipment;
 using QualaRen.Items;
@@ -7,7 +6,6 @@ using QualaRen.VFX;
 using R2API;
 using R2API.Utils;
 using RoR2;
-using RoR2.ContentManagement;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

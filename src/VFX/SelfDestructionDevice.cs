@@ -2,7 +2,6 @@ using R2API;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
-using UnityEngine.SocialPlatforms;
 
 namespace QualaRen.VFX
 {

@@ -56,10 +56,11 @@ namespace QualaRen.VFX
             Transform brightFlash = particles.Find("BrightFlash");
             ParticleSystem brightFlashParticleSystem = brightFlash.GetComponent<ParticleSystem>();
             ParticleSystem.MainModule brightFlashMain = brightFlashParticleSystem.main;
-            // The gradient is a struct copy that is never assigned back to startColor, so the
-            // particle colour stays as it was.
+            // The gradient is a struct copy, so it is assigned back to startColor for the new
+            // colour to take effect.
             ParticleSystem.MinMaxGradient grad = brightFlashMain.startColor;
             grad.color = Color.white;
+            brightFlashMain.startColor = grad;
             ParticleSystemRenderer brightFlashRenderer = brightFlash.GetComponent<ParticleSystemRenderer>();
             Material brightFlashMat = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<Material>("RoR2/DLC1/VoidSurvivor/matVoidSurvivorBlasterCore.mat").WaitForCompletion());
             brightFlashMat.SetTexture("_RemapTex", tex);

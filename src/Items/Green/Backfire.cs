@@ -1,6 +1,5 @@
 using BepInEx.Configuration;
 using QualaRen;
-using QualaRen.Utils;
 using Mono.Cecil.Cil;
 using MonoMod.Cil;
 using R2API;
@@ -222,6 +221,14 @@ namespace QualaRen.Items.Green
                 }
             }
             yield return null;
+        }
+
+        /// <summary>
+        /// The team the given body fights: the monsters for a player, the players for anyone else.
+        /// </summary>
+        private TeamIndex GetEnemyTeam(CharacterBody body)
+        {
+            return body.teamComponent.teamIndex == TeamIndex.Player ? TeamIndex.Monster : TeamIndex.Player;
         }
     }
 }

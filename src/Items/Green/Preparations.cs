@@ -21,8 +21,8 @@ namespace QualaRen.Items.Green
         /// </summary>
         public static RoR2.SpawnCard barrelSpawnCard = Addressables.LoadAssetAsync<RoR2.SpawnCard>("RoR2/Base/Barrel1/iscBarrel1.asset").WaitForCompletion();
         /// <summary>
-        /// Refreshed only when a boss or champion body starts, so the chest-open barrel check uses
-        /// the count from the most recent boss spawn.
+        /// Refreshed when a boss or champion body starts and when a chest is used, so both checks
+        /// read the current team count.
         /// </summary>
         public static int playerItemCount;
 
@@ -182,6 +182,7 @@ namespace QualaRen.Items.Green
             }
             // The team count gates this, so any player opening a chest spawns a barrel once
             // someone on the team has the item.
+            playerItemCount = Util.GetItemCountForTeam(TeamIndex.Player, instance.ItemDef.itemIndex, true, true);
             if (!(playerItemCount > 0))
             {
                 return;

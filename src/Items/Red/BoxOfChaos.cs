@@ -14,11 +14,8 @@ using RoR2.Projectile;
 using QualaRen.Items.Green;
 using static UnityEngine.ParticleSystem;
 using static R2API.RecalculateStatsAPI;
-using UnityEngine.UI;
 using QualaRen.Equipment;
-using static UnityEngine.UI.Image;
 using System.Runtime.CompilerServices;
-using static QualaRen.VFX.ElementalBolsters;
 
 namespace QualaRen.Items.Red
 {

@@ -4,11 +4,8 @@ using R2API;
 using BepInEx.Configuration;
 using static UnityEngine.ParticleSystem;
 using System.Runtime.CompilerServices;
-using static QualaRen.VFX.ElementalBolsters;
 using RoR2.Orbs;
-using RoR2.Networking;
 using static RoR2.CharacterModel;
-using Unity;
 using UnityEngine.Networking;
 
 namespace QualaRen.Items.Red

@@ -1,6 +1,5 @@
 using BepInEx.Configuration;
 using EntityStates.MinorConstruct;
-using QualaRen.Modules;
 using R2API;
 using RoR2;
 using RoR2.CharacterAI;

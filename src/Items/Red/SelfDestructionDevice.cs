@@ -1,5 +1,4 @@
 using BepInEx.Configuration;
-using QualaRen.Modules;
 using R2API;
 using RoR2;
 using System.Collections;

@@ -5,12 +5,9 @@ using RoR2;
 using R2API;
 using static UnityEngine.ParticleSystem;
 using System.Runtime.CompilerServices;
-using static QualaRen.VFX.ElementalBolsters;
 using RoR2.Orbs;
 using System.Collections;
-using RoR2.Networking;
 using static RoR2.CharacterModel;
-using Unity;
 using UnityEngine.Networking;
 
 
