@@ -41,18 +41,10 @@ namespace RoR2
             var manager = new GameObject("GameManager");
             Object.DontDestroyOnLoad(manager);
             manager.AddComponent<GlobalEventManager>();
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(assembly => !assembly.IsDynamic))
+            // Only an assembly that references the game can hold a [SystemInitializer].
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(assembly => assembly.GetReferencedAssemblies().Any(name => name.Name == "RoR2")))
             {
-                Type[] types;
-                try
-                {
-                    types = assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types.Where(type => type != null).ToArray();
-                }
-                foreach (var method in types.SelectMany(type => type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+                foreach (var method in assembly.GetTypes().SelectMany(type => type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
                 {
                     if (method.IsDefined(typeof(SystemInitializerAttribute)))
                     {
