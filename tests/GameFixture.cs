@@ -40,7 +40,23 @@ namespace QualaRen.Tests
 
     static class Play
     {
-        public static void NewRun() => GameHost.StartRun(7);
+        public static readonly List<DamageReport> Hits = new List<DamageReport>();
+        public static readonly List<DamageReport> Deaths = new List<DamageReport>();
+
+        static Play()
+        {
+            GlobalEventManager.onServerDamageDealt += Hits.Add;
+            GlobalEventManager.onCharacterDeathGlobal += Deaths.Add;
+        }
+
+        public static void NewRun()
+        {
+            GameHost.StartRun(7);
+            Hits.Clear();
+            Deaths.Clear();
+        }
+
+        public static DamageReport[] HitsOn(CharacterBody victim) => Hits.Where(hit => hit.victimBody == victim && hit.damageDealt > 0).ToArray();
 
         public static ItemDef Def<T>() where T : ItemBase<T> => ItemBase<T>.instance.ItemDef;
 
