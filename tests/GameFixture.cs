@@ -56,7 +56,7 @@ namespace QualaRen.Tests
             Deaths.Clear();
         }
 
-        public static DamageReport[] HitsOn(CharacterBody victim) => Hits.Where(hit => hit.victimBody == victim && hit.damageDealt > 0).ToArray();
+        public static DamageReport[] HitsOn(CharacterBody victim) => Hits.Where(hit => ReferenceEquals(hit.victimBody, victim) && hit.damageDealt > 0).ToArray();
 
         public static ItemDef Def<T>() where T : ItemBase<T> => ItemBase<T>.instance.ItemDef;
 
