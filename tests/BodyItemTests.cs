@@ -54,12 +54,17 @@ namespace QualaRen.Tests
             GameHost.Damage(player, null, 50);
             var near = Play.Monster(3);
             var far = Play.Monster(10);
+            var above = GameHost.SpawnBody(TeamIndex.Monster, new Vector3(0, 4, 0));
             EngineHost.Step(0.24f);
+            Assert.Empty(Play.HitsOn(above));
             Assert.Equal(new[] { 4 * player.damage }, Play.HitsOn(near).Select(hit => hit.damageDealt));
             Assert.Empty(Play.HitsOn(far));
             Assert.Equal(55, player.healthComponent.health, 3);
             Assert.True(near.HasBuff(LeafBlade.cooldownBuff));
-            EngineHost.Step(4.7f);
+            player.inputBank.aimDirection = Vector3.up;
+            EngineHost.Step(0.2f);
+            Assert.Single(Play.HitsOn(above));
+            EngineHost.Step(4.5f);
             Assert.Single(Play.HitsOn(near));
             EngineHost.Step(0.5f);
             Assert.Equal(2, Play.HitsOn(near).Length);

@@ -24,6 +24,27 @@ namespace QualaRen.Tests
         }
 
         [Fact]
+        public void OnlyRealInteractablesCountAndAProcFilterHasTheLastWord()
+        {
+            GameObject With<T>() where T : Component
+            {
+                var target = new GameObject("Target");
+                target.AddComponent<T>();
+                return target;
+            }
+            Assert.False(Items.Utils.IsActualInteractable(null));
+            Assert.True(Items.Utils.IsActualInteractable(With<PurchaseInteraction>()));
+            Assert.False(Items.Utils.IsActualInteractable(With<GenericPickupController>()));
+            Assert.False(Items.Utils.IsActualInteractable(With<VehicleSeat>()));
+            Assert.False(Items.Utils.IsActualInteractable(With<NetworkUIPromptController>()));
+            var filtered = With<GenericPickupController>();
+            filtered.AddComponent<InteractionProcFilter>();
+            Assert.True(Items.Utils.IsActualInteractable(filtered));
+            filtered.GetComponent<InteractionProcFilter>().shouldAllowOnInteractionBeginProc = false;
+            Assert.False(Items.Utils.IsActualInteractable(filtered));
+        }
+
+        [Fact]
         public void UsedBarrelsVanishTwoSecondsLaterAndUsedChestsStay()
         {
             Play.NewRun();
@@ -66,6 +87,11 @@ namespace QualaRen.Tests
         {
             Play.NewRun();
             var player = Play.Player(Play.Def<Preparations>(), 2);
+            var shrine = new GameObject("Shrine").AddComponent<PurchaseInteraction>();
+            shrine.displayNameToken = shrine.contextToken = "SHRINE_BLOOD_NAME";
+            GameHost.Interact(player, shrine.gameObject);
+            EngineHost.Step(0.14f);
+            Assert.Empty(Play.Live<BarrelInteraction>("Barrel1"));
             GameHost.Interact(player, Play.Chest(5));
             EngineHost.Step(0.14f);
             var barrel = Assert.Single(Play.Live<BarrelInteraction>("Barrel1"));

@@ -36,6 +36,13 @@ namespace QualaRen.Tests
         }
 
         [Fact]
+        public void AnItemTypeCanOnlyBeCreatedOnce()
+        {
+            Assert.Throws<System.InvalidOperationException>(() => new Items.Green.Backfire());
+            Assert.NotNull(Items.Green.Backfire.instance.ItemDef);
+        }
+
+        [Fact]
         public void ConfigFileHoldsBothEntriesForEveryItem()
         {
             var text = File.ReadAllText(Path.Combine(game.ConfigFolder, "VELREZO.QualaRen.cfg"));

@@ -21,13 +21,8 @@ namespace MonoMod.Cil
     {
         public delegate void Manipulator(ILContext il);
 
-        internal ILContext(MethodBase method, List<Instruction> instrs)
-        {
-            Method = method;
-            Instrs = instrs;
-        }
+        internal ILContext(List<Instruction> instrs) => Instrs = instrs;
 
-        public MethodBase Method { get; }
         public List<Instruction> Instrs { get; }
     }
 
@@ -147,7 +142,7 @@ namespace MonoMod.RuntimeDetour
                 originals[instr] = code;
                 instrs.Add(instr);
             }
-            var context = new ILContext(original, instrs);
+            var context = new ILContext(instrs);
             foreach (var manipulator in hooks[original])
             {
                 manipulator(context);

@@ -16,8 +16,6 @@ namespace RoR2
         Neutral,
         Player,
         Monster,
-        Lunar,
-        Void,
         Count
     }
 

@@ -25,7 +25,6 @@ namespace RoR2
 
     public enum AttackerFiltering
     {
-        Default,
         NeverHitSelf
     }
 

@@ -282,8 +282,6 @@ namespace RoR2
         Tier1,
         Tier2,
         Tier3,
-        Lunar,
-        Boss,
         VoidTier1,
         VoidTier2,
         VoidTier3,
@@ -292,7 +290,6 @@ namespace RoR2
 
     public enum ItemTag
     {
-        Any,
         AIBlacklist
     }
 

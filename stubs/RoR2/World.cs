@@ -54,7 +54,6 @@ namespace RoR2
 
         public enum PlacementMode
         {
-            Direct,
             Approximate
         }
     }

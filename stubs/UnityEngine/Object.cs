@@ -311,7 +311,6 @@ namespace UnityEngine
     {
         public static float fixedDeltaTime = 0.02f;
         public static float time { get; internal set; }
-        public static float fixedTime => time;
     }
 
     /// <summary>
@@ -360,7 +359,7 @@ namespace UnityEngine
         /// <summary>
         /// Runs the Start of every behaviour that has not started yet.
         /// </summary>
-        public static void RunPendingStarts()
+        internal static void RunPendingStarts()
         {
             foreach (var b in behaviours.ToArray())
             {
