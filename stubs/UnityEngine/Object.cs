@@ -83,8 +83,7 @@ namespace UnityEngine
         {
             if (!(original is GameObject go))
             {
-                var component = original as Component;
-                return component ? ((GameObject)Copy(component.gameObject, live, name, position, rotation)).components[component.gameObject.components.IndexOf(component)] : original.CloneObject();
+                return original.CloneObject();
             }
             var map = new Dictionary<Object, Object>();
             var root = CopyTree(go, map, live);
@@ -391,6 +390,7 @@ namespace UnityEngine
         {
             if (component is MonoBehaviour b)
             {
+                b.started = false;
                 behaviours.Add(b);
                 Call(b, "Awake");
             }
