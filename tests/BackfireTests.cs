@@ -71,10 +71,16 @@ namespace QualaRen.Tests
             Assert.Equal(2, Play.Live<EffectComponent>("MissileTrail").Length);
             Assert.Equal(2, Play.Live<EffectComponent>("TracerBrothertDeath").Length);
             Assert.Equal(2, twice.GetBuffCount(Backfire.hex));
+
+            GameHost.GiveItem(player, Play.Def<Backfire>(), 1);
+            GameHost.UseSkill(twice);
+            GameHost.Damage(twice, player, 1);
+            EngineHost.Step(0.3f);
+            Assert.Equal(4, GameHost.Orbs.Count);
         }
 
         [Fact]
-        public void HookedBeginSlowsOnlyPlayerOrbsOfScaleSixPointEight()
+        public void HookedBeginSlowsOnlyPlayerOrbsOfTheItemsScale()
         {
             Play.NewRun();
             var target = Play.Monster(40);
@@ -84,9 +90,9 @@ namespace QualaRen.Tests
                 OrbManager.instance.AddOrb(orb);
                 return orb.duration;
             }
-            Assert.Equal(10f, Duration(TeamIndex.Player, 6.8f), 3);
-            Assert.Equal(40f / 55f, Duration(TeamIndex.Monster, 6.8f), 3);
-            Assert.Equal(40f / 55f, Duration(TeamIndex.Player, 5.5f), 3);
+            Assert.Equal(10f, Duration(TeamIndex.Player, 5.5f), 3);
+            Assert.Equal(40f / 55f, Duration(TeamIndex.Monster, 5.5f), 3);
+            Assert.Equal(40f / 55f, Duration(TeamIndex.Player, 6.8f), 3);
         }
     }
 }

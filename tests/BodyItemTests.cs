@@ -96,10 +96,12 @@ namespace QualaRen.Tests
         public void SelfDestructionDeviceExplodesMonstersLeftUnderAThird()
         {
             Play.NewRun();
-            var player = Play.Player(Play.Def<SelfDestructionDevice>());
+            var player = Play.Player();
             var monster = Play.Monster(10);
             var neighbour = Play.Monster(20);
             var spared = Play.Monster(-40);
+            GameHost.GiveItem(player, Play.Def<SelfDestructionDevice>(), 1);
+            GameHost.Damage(player, spared, 70);
             GameHost.Damage(monster, player, 70);
             GameHost.Damage(spared, player, 60);
             EngineHost.Step(2.9f);
@@ -110,6 +112,7 @@ namespace QualaRen.Tests
             Assert.Equal(10 * player.damage, Play.HitsOn(neighbour).Single().damageDealt);
             Assert.True(spared.healthComponent.alive);
             Assert.Single(Play.HitsOn(spared));
+            Assert.True(player.healthComponent.alive);
         }
 
         [Fact]

@@ -108,6 +108,11 @@ namespace QualaRen.Tests
                 AssertWithin(boss.transform.position, 7, 29, chest);
             }
             Assert.Equal(2, Play.Live<EffectComponent>("Preparations Chest Impact").Length);
+
+            Play.NewRun();
+            GameHost.Interact(Play.Player(), Play.Chest(5));
+            EngineHost.Step(0.14f);
+            Assert.Empty(Play.Live<BarrelInteraction>("Barrel1"));
         }
 
         [Fact]
@@ -150,6 +155,7 @@ namespace QualaRen.Tests
             var fake = Assert.Single(Play.Deaths);
             Assert.Same(player, fake.attackerBody);
             Assert.Null(fake.victimBody);
+            Assert.Empty(Play.Live<HealthComponent>("DeathProjectile"));
             Assert.Empty(Object.FindObjectsOfType<ProjectileController>());
 
             var targets = new[] { monster.corePosition, other.corePosition };
@@ -199,7 +205,7 @@ namespace QualaRen.Tests
             EngineHost.Step(1.3f);
             var thqwibs = Play.Live<ProjectileDamage>("Sapling Thqwib");
             Assert.Equal(24, thqwibs.Length);
-            Assert.All(thqwibs, thqwib => Assert.Equal(2 * constructs[0].damage, thqwib.damage));
+            Assert.All(thqwibs, thqwib => Assert.Equal(2 * player.damage, thqwib.damage));
             Assert.All(thqwibs, thqwib => Assert.Same(player.gameObject, thqwib.GetComponent<ProjectileController>().owner));
         }
     }

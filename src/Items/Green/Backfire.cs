@@ -93,9 +93,9 @@ namespace QualaRen.Items.Green
             int buffCount = victim.GetBuffCount(hex);
             if (buffCount >= 3)
             {
-                // Integer division drops the remainder, so 7 Hex gives 2 missiles and the leftover
-                // 1 is still cleared below.
-                int missilesAmount = buffCount / 3;
+                // Integer division drops the remainder, so 7 Hex gives 2 missiles per stack the
+                // team holds and the leftover 1 is still cleared below.
+                int missilesAmount = buffCount / 3 * playerItemCount;
                 Util.PlaySound("Play_deathProjectile_throw", victim.gameObject);
 
                 // The hurtbox is captured now because the coroutine fires after a delay and checks
@@ -122,9 +122,9 @@ namespace QualaRen.Items.Green
                 c.Index++;
                 c.Emit(OpCodes.Ldarg_0);
                 c.EmitDelegate<Func<float, MicroMissileOrb, float>>((orig, self) => {
-                    // Only player-team orbs whose scale is about 6.8 get the value 4; every other
-                    // orb keeps the original 55.
-                    if (self.teamIndex == TeamIndex.Player && AboutEqual(self.scale, 6.8f))
+                    // Only player-team orbs whose scale is about 5.5, as this item makes them, get
+                    // the value 4; every other orb keeps the original 55.
+                    if (self.teamIndex == TeamIndex.Player && AboutEqual(self.scale, 5.5f))
                     {
                         orig = 4;
                     }

@@ -218,6 +218,8 @@ namespace QualaRen.Items.Red
                 var newReport = new DamageReport(damageInfo, hc, damageInfo.damage, hc.combinedHealth);
                 GlobalEventManager.instance.OnCharacterDeath(newReport);
             }
+            // Its timer was stripped, so the dummy is removed here once the kill is raised.
+            UnityEngine.Object.Destroy(fireworks);
         }
 
         private void GlobalEventManager_onCharacterDeathGlobal(DamageReport report)

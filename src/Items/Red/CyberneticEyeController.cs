@@ -27,6 +27,13 @@ namespace QualaRen.Items.Red
 
         public void FixedUpdate()
         {
+            // Only the server rolls; the lasers it spawns are sent to every client, so all peers
+            // see the same hits.
+            if (!NetworkServer.active)
+            {
+                return;
+            }
+
             timer += Time.fixedDeltaTime;
             // Recomputed every tick so stack changes apply at once, e.g. 2 stacks give 2.5 s.
             interval = 5f / stack;
@@ -116,6 +123,12 @@ namespace QualaRen.Items.Red
             }, true);
 
             yield return new WaitForSeconds(0.15f);
+
+            // The enemy can die or despawn during the wait; then nothing explodes.
+            if (!enemyBody)
+            {
+                yield break;
+            }
 
             EffectManager.SpawnEffect(VFX.CyberneticEye.explosion, new EffectData
             {

@@ -288,7 +288,7 @@ namespace QualaRen.Items.Red
 
                 FireProjectileInfo fpi = new FireProjectileInfo
                 {
-                    damage = victimBody.damage * 2f,
+                    damage = attackerBody.damage * 2f,
                     crit = info.crit,
                     owner = attackerBody.gameObject,
                      position = offset + new Vector3(1 * Mathf.Sin(posAdd), 0, 1 * Mathf.Cos(posAdd)),

@@ -82,9 +82,9 @@ namespace QualaRen.Items.Red
                 return;
             }
 
-            // Any damage from any attacker attaches the controller while at least one player holds
-            // the item.
-            if (playerItemCount > 0)
+            // Any damage from any attacker attaches the controller to a non-player victim while at
+            // least one player holds the item.
+            if (playerItemCount > 0 && TeamComponent.GetObjectTeam(victimBody.gameObject) != TeamIndex.Player)
             {
                 if (victimBody.GetComponent<SelfDestructionController>() == null)
                 {
@@ -94,8 +94,8 @@ namespace QualaRen.Items.Red
                 SelfDestructionController SDC = victimBody.GetComponent<SelfDestructionController>();
 
                 // Started on the attacker and runs about 0.1 s later, after Start has run; until
-                // then the controller keeps its defaults and no attacker, so an earlier explosion
-                // would have no attacker body.
+                // then the controller keeps its defaults and no attacker, so a countdown that is
+                // already over waits for it before exploding.
                 attackerBody.StartCoroutine(SetUpValues(SDC, attackerBody, victimBody));
             }
         }
@@ -122,8 +122,8 @@ namespace QualaRen.Items.Red
                 return;
             }
 
-            // Only non-player inventory changes trigger a recount.
-            if (teamComponent.teamIndex == TeamIndex.Player)
+            // Only player inventory changes trigger a recount.
+            if (teamComponent.teamIndex != TeamIndex.Player)
             {
                 return;
             }
@@ -168,7 +168,7 @@ namespace QualaRen.Items.Red
             healthComponent = body.healthComponent;
 
             // Each extra stack cuts 0.6 s: 3 stacks give 1.8 s, and 6 stacks give 0 so the
-            // explosion fires on the next tick.
+            // explosion fires as soon as the attacker is set.
             timer = 3f - (0.6f * (SelfDestructionDevice.playerItemCount - 1));
             duration = 3f - (0.6f * (SelfDestructionDevice.playerItemCount - 1));
             damage = 10f + (5f * (SelfDestructionDevice.playerItemCount - 1));
@@ -227,7 +227,7 @@ namespace QualaRen.Items.Red
 
                 timer -= Time.fixedDeltaTime;
 
-                if (timer <= 0f && !hasExploded)
+                if (timer <= 0f && !hasExploded && attackerBody is not null)
                 {
                     Explode();
                     hasExploded = true;
