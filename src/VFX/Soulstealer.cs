@@ -74,7 +74,7 @@ namespace QualaRen.VFX
             Gradient grad2 = new Gradient();
             GradientAlphaKey[] alphaKeys = new GradientAlphaKey[2];
             // Keys are given in reverse order: alpha goes from 1 at birth to 0.85 at death. The
-            // color keys carry no time, so both sit at time 0.
+            // color goes from the first key at birth to the second at death.
             alphaKeys[0].time = 1.0f;
             alphaKeys[0].alpha = 0.85f;
             alphaKeys[1].time = 0.0f;
@@ -82,6 +82,7 @@ namespace QualaRen.VFX
             GradientColorKey[] colorKeys = new GradientColorKey[2];
             colorKeys[0].color = new Color32(57, 255, 157, 255);
             colorKeys[1].color = new Color32(0, 142, 119, 255);
+            colorKeys[1].time = 1.0f;
             grad2.alphaKeys = alphaKeys;
             grad2.colorKeys = colorKeys;
             col.color = grad2;

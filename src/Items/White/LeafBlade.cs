@@ -261,5 +261,11 @@ namespace QualaRen.Items.White
             hasFired = false;
             yield return null;
         }
+
+        public void OnDestroy()
+        {
+            // The hitbox object stands alone in the scene, so it goes with the controller.
+            Destroy(leafBladeObject);
+        }
     }
 }

@@ -24,10 +24,6 @@ namespace QualaRen.Items.White
             // Captured once at start, so a later team change on the body is not seen by the scan.
             ownerIndex = body.teamComponent.teamIndex;
             enableRadiusIndicator = true;
-            // Assumes the indicator prefab has at least two children. The second one is scaled to
-            // a diameter of twice distance, e.g. 20 gives 40.
-            var child = radiusIndicator.transform.GetChild(1);
-            child.localScale = Vector3.one * distance * 2;
             // With no stacks the firework count stays zero. The firing loop scales by stack
             // separately.
             if (stack>0) { fireworksCount = stack; }
@@ -173,6 +169,10 @@ namespace QualaRen.Items.White
                 if (value)
                 {
                     this.radiusIndicator = Instantiate<GameObject>(VFX.PartyInvitation.prefab, body.corePosition, Quaternion.identity);
+                    // Assumes the indicator prefab has at least two children. The second one is
+                    // scaled on every new ring to a diameter of twice distance, e.g. 20 gives 40.
+                    var child = radiusIndicator.transform.GetChild(1);
+                    child.localScale = Vector3.one * distance * 2;
                     
                     this.radiusIndicator.GetComponent<NetworkedBodyAttachment>().AttachToGameObjectAndSpawn(base.gameObject, null);
                     return;
