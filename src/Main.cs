@@ -137,11 +137,11 @@ namespace QualaRen
         {
             // Unity's bool conversion also fails for destroyed objects, not only for null
             // references.
-            if (!(bool)interactor)
+            if (!interactor)
             {
                 return;
             }
-            if (!(bool)interactableObject)
+            if (!interactableObject)
             {
                 return;
             }
@@ -164,7 +164,7 @@ namespace QualaRen
 
         private bool IsBarrel(GameObject gameObject)
         {
-            return (bool)gameObject.GetComponent<BarrelInteraction>();
+            return gameObject.GetComponent<BarrelInteraction>();
         }
 
         public bool ValidateItem(ItemBase item, List<ItemBase> itemList)

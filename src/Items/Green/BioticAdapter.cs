@@ -84,7 +84,7 @@ namespace QualaRen.Items.Green
                 return;
             }
             int itemCount = inventory.GetItemCount(instance.ItemDef);
-            if (!(itemCount > 0))
+            if (itemCount <= 0)
             {
                 return;
             }

@@ -183,7 +183,7 @@ namespace QualaRen.Items.Green
             // The team count gates this, so any player opening a chest spawns a barrel once
             // someone on the team has the item.
             playerItemCount = Util.GetItemCountForTeam(TeamIndex.Player, instance.ItemDef.itemIndex, true, true);
-            if (!(playerItemCount > 0))
+            if (playerItemCount <= 0)
             {
                 return;
             }

@@ -58,7 +58,7 @@ namespace QualaRen.Items.Red
         private void CharacterBody_onBodyInventoryChangedGlobal(CharacterBody body)
         {
             // Called on every inventory change. A count of zero removes the behaviour.
-            body.AddItemBehavior<CyberneticEyeController>(body.inventory.GetItemCount(ItemBase<CyberneticEye>.instance.ItemDef));
+            body.AddItemBehavior<CyberneticEyeController>(body.inventory.GetItemCount(instance.ItemDef));
         }
 
         private void CharacterBody_onBodyStartGlobal(CharacterBody body)

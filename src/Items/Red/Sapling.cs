@@ -201,7 +201,7 @@ namespace QualaRen.Items.Red
         /// </summary>
         private void Revealed_FixedUpdate(On.EntityStates.MinorConstruct.Revealed.orig_FixedUpdate orig, Revealed self)
         {
-            if (!(self.characterBody.bodyIndex == Sapling.uselessConstructBodyIndex))
+            if (self.characterBody.bodyIndex != uselessConstructBodyIndex)
             {
                 orig(self);
             }
@@ -209,7 +209,7 @@ namespace QualaRen.Items.Red
 
         private void BaseHideState_OnExit(On.EntityStates.MinorConstruct.BaseHideState.orig_OnExit orig, BaseHideState self)
         {
-            if (!(self.characterBody.bodyIndex == Sapling.uselessConstructBodyIndex))
+            if (self.characterBody.bodyIndex != uselessConstructBodyIndex)
             {
                 orig(self);
             }
@@ -217,7 +217,7 @@ namespace QualaRen.Items.Red
 
         private void Hidden_OnExit(On.EntityStates.MinorConstruct.Hidden.orig_OnExit orig, Hidden self)
         {
-            if (!(self.characterBody.bodyIndex == Sapling.uselessConstructBodyIndex))
+            if (self.characterBody.bodyIndex != uselessConstructBodyIndex)
             {
                 orig(self);
             }
@@ -225,7 +225,7 @@ namespace QualaRen.Items.Red
 
         private void Hidden_FixedUpdate(On.EntityStates.MinorConstruct.Hidden.orig_FixedUpdate orig, Hidden self)
         {
-            if (!(self.characterBody.bodyIndex == Sapling.uselessConstructBodyIndex))
+            if (self.characterBody.bodyIndex != uselessConstructBodyIndex)
             {
                 orig(self);
             }
@@ -233,7 +233,7 @@ namespace QualaRen.Items.Red
 
         private void Hidden_OnEnter(On.EntityStates.MinorConstruct.Hidden.orig_OnEnter orig, Hidden self)
         {
-            if (!(self.characterBody.bodyIndex == Sapling.uselessConstructBodyIndex))
+            if (self.characterBody.bodyIndex != uselessConstructBodyIndex)
             {
                 orig(self);
             }
@@ -275,7 +275,6 @@ namespace QualaRen.Items.Red
 
             // One speed is rolled per ring, so all 24 projectiles of a ring share it.
             float randomSpeed = UnityEngine.Random.Range(45f, 55f);
-            float angle = 15f;
 
             // 24 shots at 0.1 s each take about 2.4 s for the full ring.
             for (int i = 0; i < 24; i++)
@@ -291,7 +290,7 @@ namespace QualaRen.Items.Red
                     damage = attackerBody.damage * 2f,
                     crit = info.crit,
                     owner = attackerBody.gameObject,
-                     position = offset + new Vector3(1 * Mathf.Sin(posAdd), 0, 1 * Mathf.Cos(posAdd)),
+                    position = offset + new Vector3(1 * Mathf.Sin(posAdd), 0, 1 * Mathf.Cos(posAdd)),
                     procChainMask = default,
                     projectilePrefab = thqwib,
                     damageColorIndex = DamageColorIndex.Bleed,
@@ -299,8 +298,6 @@ namespace QualaRen.Items.Red
                     speedOverride = randomSpeed,
                     useSpeedOverride = true
                 };
-                // This value doubles each pass but is not read anywhere.
-                angle += angle;
                 ProjectileManager.instance.FireProjectile(fpi);
             }
             yield return null;

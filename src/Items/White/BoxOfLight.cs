@@ -127,9 +127,8 @@ namespace QualaRen.Items.White
             // Short delay before the flash happens after the interaction.
             yield return new WaitForSeconds(0.2f);
 
-            BoxOfLightController boxOfLightController;
-                boxOfLightController = body.GetComponent<BoxOfLightController>();
-            
+            var boxOfLightController = body.GetComponent<BoxOfLightController>();
+
             // Relies on the controller added from the inventory hook; without it this call throws.
             boxOfLightController.Proc(stack);
 

@@ -126,7 +126,7 @@ namespace QualaRen.Items.White
             // Hides the ring while firing. It comes back once the cooldown reaches zero.
             enableRadiusIndicator = false;
             // The body can be destroyed during the half-second wait.
-            if ((bool)body)
+            if (body)
             {
                 // Fires 10 per stack, e.g. 3 stacks give 30 missiles, spaced fireInterval apart.
                 for (int i = 0; i < fireworkCount*stack; i++)
@@ -157,7 +157,7 @@ namespace QualaRen.Items.White
         {
             get
             {
-                return (bool)this.radiusIndicator;
+                return this.radiusIndicator;
             }
             set
             {
