@@ -86,7 +86,7 @@ namespace QualaRen.Items
 
             // Every void tier shares one fallback model; any tier not listed, such as Boss or
             // Lunar, gets the question mark model.
-            var fallback = ItemDef.deprecatedTier switch
+            var fallbackModel = ItemDef.deprecatedTier switch
             {
                 ItemTier.Tier1 => Main.whiteModel,
                 ItemTier.Tier2 => Main.greenModel,
@@ -99,9 +99,9 @@ namespace QualaRen.Items
             };
             // A null ItemModel falls back to the tier model, so items without art still have a
             // pickup model.
-            ItemDef.pickupModelPrefab = ItemModel ?? fallback;
+            ItemDef.pickupModelPrefab = ItemModel ?? fallbackModel;
 
-            var fallback2 = ItemDef.deprecatedTier switch
+            var fallbackIcon = ItemDef.deprecatedTier switch
             {
                 ItemTier.Tier1 => whiteIcon,
                 ItemTier.Tier2 => greenIcon,
@@ -112,7 +112,7 @@ namespace QualaRen.Items
                 ItemTier.VoidBoss => voidIcon,
                 _ => questionMarkIcon,
             };
-            ItemDef.pickupIconSprite = ItemIcon ?? fallback2;
+            ItemDef.pickupIconSprite = ItemIcon ?? fallbackIcon;
 
             ItemDef.hidden = false;
             ItemDef.canRemove = CanRemove;

@@ -14,7 +14,7 @@ namespace QualaRen.VFX
         /// class changes them.
         /// </summary>
         public static GameObject explosionVFX = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/BleedOnHitAndExplode/BleedOnHitAndExplode_Explosion.prefab").WaitForCompletion();
-        public static GameObject explosionVFX2 = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/QuestVolatileBattery/VolatileBatteryExplosion.prefab").WaitForCompletion();
+        public static GameObject volatileBatteryExplosionVFX = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/QuestVolatileBattery/VolatileBatteryExplosion.prefab").WaitForCompletion();
 
         public static Material deathMat;
 

@@ -71,7 +71,7 @@ namespace QualaRen.VFX
             // ColorOverLifetimeModule is a handle onto the particle system, so setting col.color
             // applies directly.
             ParticleSystem.ColorOverLifetimeModule col = softGlowParticleSystem.colorOverLifetime;
-            Gradient grad2 = new Gradient();
+            Gradient softGlowGradient = new Gradient();
             GradientAlphaKey[] alphaKeys = new GradientAlphaKey[2];
             // Keys are given in reverse order: alpha goes from 1 at birth to 0.85 at death. The
             // color goes from the first key at birth to the second at death.
@@ -83,9 +83,9 @@ namespace QualaRen.VFX
             colorKeys[0].color = new Color32(57, 255, 157, 255);
             colorKeys[1].color = new Color32(0, 142, 119, 255);
             colorKeys[1].time = 1.0f;
-            grad2.alphaKeys = alphaKeys;
-            grad2.colorKeys = colorKeys;
-            col.color = grad2;
+            softGlowGradient.alphaKeys = alphaKeys;
+            softGlowGradient.colorKeys = colorKeys;
+            col.color = softGlowGradient;
 
 
             Transform fire = particles.Find("Fire");

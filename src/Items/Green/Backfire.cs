@@ -100,8 +100,8 @@ namespace QualaRen.Items.Green
 
                 // The hurtbox is captured now because the coroutine fires after a delay and checks
                 // it is still alive before using it.
-                HurtBox dummyHurtBox = victim.mainHurtBox;
-                victim.StartCoroutine(FireMissiles(victim, dummyHurtBox, missilesAmount));
+                HurtBox victimHurtBox = victim.mainHurtBox;
+                victim.StartCoroutine(FireMissiles(victim, victimHurtBox, missilesAmount));
                 // Cleared immediately rather than after the missiles, so hits landing during the
                 // 0.2 s delay cannot start a second volley from the same stacks.
                 victim.SetBuffCount(hex.buffIndex, 0);

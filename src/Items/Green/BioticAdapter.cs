@@ -123,7 +123,7 @@ namespace QualaRen.Items.Green
                     origin = body.corePosition
                 };
                 CharacterMotor characterMotor = body.characterMotor;
-                bool flag = false;
+                bool facesMovement = false;
                 if (characterMotor)
                 {
                     Vector3 moveDirection = characterMotor.moveDirection;
@@ -132,10 +132,10 @@ namespace QualaRen.Items.Green
                     if (moveDirection != Vector3.zero)
                     {
                         effectData.rotation = Util.QuaternionSafeLookRotation(moveDirection);
-                        flag = true;
+                        facesMovement = true;
                     }
                 }
-                if (!flag)
+                if (!facesMovement)
                 {
                     effectData.rotation = body.transform.rotation;
                 }

@@ -228,15 +228,15 @@ namespace QualaRen.Items.Green
 
         private bool IsChest(GameObject chest)
         {
-            bool flag = false;
+            bool isChest = false;
             PurchaseInteraction pi = chest.GetComponent<PurchaseInteraction>();
             if (pi)
             {
                 // Counts anything whose name or context token contains "chest",
                 // case-insensitively, including this item's own free chests.
-                flag = pi.displayNameToken.ToLower().Contains("chest") || pi.contextToken.ToLower().Contains("chest");
+                isChest = pi.displayNameToken.ToLower().Contains("chest") || pi.contextToken.ToLower().Contains("chest");
             }
-            return flag;
+            return isChest;
         }
     }
 }

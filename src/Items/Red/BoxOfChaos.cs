@@ -58,7 +58,7 @@ namespace QualaRen.Items.Red
         /// Loaded synchronously when the class is first used. It serves as a dummy victim for the
         /// fake kill.
         /// </summary>
-        public static GameObject fmpPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/DeathProjectile/DeathProjectile.prefab").WaitForCompletion();
+        public static GameObject deathProjectilePrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/DeathProjectile/DeathProjectile.prefab").WaitForCompletion();
 
         public override bool AIBlacklisted => true;
 
@@ -186,18 +186,18 @@ namespace QualaRen.Items.Red
             // A hidden dummy is placed at the user's feet. The components that would make it act
             // as a live projectile or deployable are stripped, leaving its HealthComponent as the
             // victim.
-            GameObject fireworks = UnityEngine.Object.Instantiate(fmpPrefab, body.footPosition, Quaternion.identity);
-            fireworks.transform.localScale = new Vector3(0, 0, 0);
-            fireworks.GetComponent<DeathProjectile>().baseDuration = 1.1f;
-            UnityEngine.Object.Destroy(fireworks.GetComponent<DestroyOnTimer>());
-            UnityEngine.Object.Destroy(fireworks.GetComponent<DeathProjectile>());
-            UnityEngine.Object.Destroy(fireworks.GetComponent<ApplyTorqueOnStart>());
-            UnityEngine.Object.Destroy(fireworks.GetComponent<ProjectileDeployToOwner>());
-            UnityEngine.Object.Destroy(fireworks.GetComponent<Deployable>());
-            UnityEngine.Object.Destroy(fireworks.GetComponent<ProjectileStickOnImpact>());
-            UnityEngine.Object.Destroy(fireworks.GetComponent<ProjectileController>());
-            fireworks.transform.position = body.footPosition;
-            var hc = fireworks.GetComponent<HealthComponent>();
+            GameObject dummy = UnityEngine.Object.Instantiate(deathProjectilePrefab, body.footPosition, Quaternion.identity);
+            dummy.transform.localScale = new Vector3(0, 0, 0);
+            dummy.GetComponent<DeathProjectile>().baseDuration = 1.1f;
+            UnityEngine.Object.Destroy(dummy.GetComponent<DestroyOnTimer>());
+            UnityEngine.Object.Destroy(dummy.GetComponent<DeathProjectile>());
+            UnityEngine.Object.Destroy(dummy.GetComponent<ApplyTorqueOnStart>());
+            UnityEngine.Object.Destroy(dummy.GetComponent<ProjectileDeployToOwner>());
+            UnityEngine.Object.Destroy(dummy.GetComponent<Deployable>());
+            UnityEngine.Object.Destroy(dummy.GetComponent<ProjectileStickOnImpact>());
+            UnityEngine.Object.Destroy(dummy.GetComponent<ProjectileController>());
+            dummy.transform.position = body.footPosition;
+            var hc = dummy.GetComponent<HealthComponent>();
 
             // Death events are handled on the server only. Clients just create the invisible
             // dummy.
@@ -219,7 +219,7 @@ namespace QualaRen.Items.Red
                 GlobalEventManager.instance.OnCharacterDeath(newReport);
             }
             // Its timer was stripped, so the dummy is removed here once the kill is raised.
-            UnityEngine.Object.Destroy(fireworks);
+            UnityEngine.Object.Destroy(dummy);
         }
 
         private void GlobalEventManager_onCharacterDeathGlobal(DamageReport report)

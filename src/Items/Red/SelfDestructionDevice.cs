@@ -245,7 +245,7 @@ namespace QualaRen.Items.Red
             };
 
             EffectManager.SpawnEffect(QualaRen.VFX.SelfDestructionDevice.explosionVFX, effect, true);
-            EffectManager.SpawnEffect(QualaRen.VFX.SelfDestructionDevice.explosionVFX2, effect, true);
+            EffectManager.SpawnEffect(QualaRen.VFX.SelfDestructionDevice.volatileBatteryExplosionVFX, effect, true);
 
             Util.PlaySound("Play_item_proc_guillotine", gameObject);
 

@@ -63,13 +63,13 @@ namespace QualaRen.Items.White
             var effectComponent = effect.GetComponent<EffectComponent>();
             // Lets EffectData.scale resize the slash.
             effectComponent.applyScale = true;
-            var effect1 = effect.transform.GetChild(0);
-            var particleSys = effect1.GetComponent<ParticleSystem>();
+            var swipe = effect.transform.GetChild(0);
+            var particleSys = swipe.GetComponent<ParticleSystem>();
             var mainModule = particleSys.main;
             mainModule.startLifetime = 0.2f;
             var rotationOverLifetime = particleSys.rotationOverLifetime;
             rotationOverLifetime.zMultiplier = 1.1f;
-            var renderer = effect1.GetComponent<ParticleSystemRenderer>();
+            var renderer = swipe.GetComponent<ParticleSystemRenderer>();
             // The material is copied so the tint does not change the shared swipe material.
             var material = Object.Instantiate(Addressables.LoadAssetAsync<Material>("RoR2/Base/Merc/matMercSwipe2.mat").WaitForCompletion());
             material.SetColor("_TintColor", new Color32(26, 58, 26, 255));
