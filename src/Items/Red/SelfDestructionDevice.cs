@@ -169,8 +169,8 @@ namespace QualaRen.Items.Red
 
             // Each extra stack cuts 0.6 s: 3 stacks give 1.8 s, and 6 stacks give 0 so the
             // explosion fires as soon as the attacker is set.
-            timer = 3f - (0.6f * (SelfDestructionDevice.playerItemCount - 1));
-            duration = 3f - (0.6f * (SelfDestructionDevice.playerItemCount - 1));
+            timer = SelfDestructionDevice.time - (0.6f * (SelfDestructionDevice.playerItemCount - 1));
+            duration = SelfDestructionDevice.time - (0.6f * (SelfDestructionDevice.playerItemCount - 1));
             damage = 10f + (5f * (SelfDestructionDevice.playerItemCount - 1));
             // Body radius is added so large bodies reach as far past their edge as small ones.
             radius = body.radius + (16f + (4f * (SelfDestructionDevice.playerItemCount - 1)));
